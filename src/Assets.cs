@@ -13,10 +13,7 @@ using System.Collections;
 using talleto.Droid.WebReference;
 using talleto.Droid;
 using ZXing.Mobile;
-using ZXing.Net.Mobile.Android;
-using Android.Util;
 using Android.Runtime;
-using Java.Interop;
 using talleto.Droid.Database;
 using talleto.Droid.Helpers;
 

@@ -84,7 +84,7 @@ namespace talleto.Droid
                 options = Main.SetScannerOptions(options);
                 scanner = Main.SetScanner(scanner);
 
-                Result result = await scanner.Scan(options);
+                ZXing.Result result = await scanner.Scan(options);
 
                 // A null result means the scan ended without a barcode, so nothing is shown.
                 if (result != null)

@@ -3,7 +3,6 @@ using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 

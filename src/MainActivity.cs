@@ -8,7 +8,6 @@ using Android.Widget;
 using Android.OS;
 using talleto.Droid.Database;
 using ZXing.Mobile;
-using Android.Media;
 using Android.Graphics;
 
 namespace talleto.Droid
