@@ -103,7 +103,7 @@ namespace talleto.Droid
                         if (dummy == "")
                         {
                             Intent details = new Intent(this, typeof(Details));
-                            details.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                            details.PutExtra("InventoryID", mInventoryID);
                             // Details gets the scan string and an empty selected ID on this path.
                             // The Count button sends the reverse.
                             details.PutExtra("mChooseAssetAID", "");
@@ -186,7 +186,7 @@ namespace talleto.Droid
             btnEquipment.Click += (object sender, EventArgs e) =>
             {
                 Intent equipment = new Intent(this, typeof(Equipment));
-                equipment.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                equipment.PutExtra("InventoryID", mInventoryID);
 
                 // A value of 0 means no row has been picked yet. The same check guards the Count
                 // button.
@@ -209,7 +209,7 @@ namespace talleto.Droid
             btnSearch.Click += (object sender, EventArgs e) =>
             {
                 Intent search = new Intent(this, typeof(Search));
-                search.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                search.PutExtra("InventoryID", mInventoryID);
                 // Search returns a chosen InventoryID through OnActivityResult.
                 StartActivityForResult(search, (int)ActivityResult.Searchrun);
             };
@@ -217,7 +217,7 @@ namespace talleto.Droid
             btnCount.Click += (object sender, EventArgs e) =>
             {
                 Intent details = new Intent(this, typeof(Details));
-                details.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                details.PutExtra("InventoryID", mInventoryID);
                 details.PutExtra("mScanString", "");
 
                 if (mChooseAssetAID != 0)
@@ -239,6 +239,7 @@ namespace talleto.Droid
             if (resultCode == Result.Ok)
             {
                 mInventoryID = data.GetStringExtra("InventoryID");
+                mInventoryName = database.GetInventoryDB(Convert.ToInt32(mInventoryID)).inventoryName;
                 RefreshAssetsTable();
             }
         }
