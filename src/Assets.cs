@@ -209,7 +209,7 @@ namespace talleto.Droid
             btnSearch.Click += (object sender, EventArgs e) =>
             {
                 Intent search = new Intent(this, typeof(Search));
-                search.PutExtra("InventoryID", mInventoryID);
+                search.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
                 // Search returns a chosen InventoryID through OnActivityResult.
                 StartActivityForResult(search, (int)ActivityResult.Searchrun);
             };

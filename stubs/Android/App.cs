@@ -145,10 +145,7 @@ namespace Android.Content
         public object GetSystemService(string name) => Device.Current.GetSystemService(name);
     }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public int Which { get; set; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 
     public class Intent
     {
@@ -180,12 +177,11 @@ namespace Android.Content.PM
         internal string PackageName;
         internal int VersionCode;
 
-        public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName, VersionCode = VersionCode };
+        public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { VersionCode = VersionCode };
     }
 
     public class PackageInfo
     {
-        public string PackageName { get; set; }
         public int VersionCode { get; set; }
     }
 }
@@ -207,12 +203,6 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public static readonly Color Black = new Color("Black");
-        public static readonly Color Gray = new Color("Gray");
-        readonly string name;
-
-        Color(string name) { this.name = name; }
-
-        public override string ToString() => name;
+        public static readonly Color Black, Gray;
     }
 }

@@ -122,9 +122,8 @@ namespace Android.Widget
     public class TextView : View
     {
         public string Text { get; set; } = "";
-        internal Color TextColor = Color.Black;
-
-        public void SetTextColor(Color color) => TextColor = color;
+        /// <summary>The console shows no colours; a disabled view is marked instead.</summary>
+        public void SetTextColor(Color color) { }
     }
 
     public class EditText : TextView { }
