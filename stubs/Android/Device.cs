@@ -171,13 +171,13 @@ namespace AndroidStub
                 case "item":
                     var list = View<ListView>(target);
                     if (list == null) break;
-                    if (int.TryParse(rest, out number) && number >= 0 && number < (list.Adapter?.Count ?? 0)) list.PerformItemClick(number);
+                    if (Position(list, rest, out number)) list.PerformItemClick(number);
                     else Say("Keine Zeile " + rest + ".");
                     break;
                 case "select":
                     var spinner = View<Spinner>(target);
                     if (spinner == null) break;
-                    if (int.TryParse(rest, out number) && number >= 0 && number < (spinner.Adapter?.Count ?? 0)) spinner.SetSelection(number);
+                    if (Position(spinner, rest, out number)) spinner.SetSelection(number);
                     else Say("Kein Eintrag " + rest + ".");
                     break;
                 case "dialog":
@@ -212,6 +212,9 @@ namespace AndroidStub
                     break;
             }
         }
+
+        static bool Position(AdapterView view, string text, out int position) =>
+            int.TryParse(text, out position) && position >= 0 && position < (view.Adapter?.Count ?? 0);
 
         void Say(string text) => toasts.Add("(Gerät) " + text);
 
