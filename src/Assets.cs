@@ -259,6 +259,7 @@ namespace talleto.Droid
 
             mAdapter = new AssetsAdapter(this, Resource.Layout.row, mListAssetDB);
             mListView.Adapter = mAdapter;
+            mListView.ItemClick -= mListView_ItemClick;
             mListView.ItemClick += mListView_ItemClick;
         }
 

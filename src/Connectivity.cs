@@ -62,7 +62,11 @@ namespace talleto.Droid
         public static string NetworkType(Context context)
         {
             ConnectivityManager connectivityManager = (ConnectivityManager)context.GetSystemService(Context.ConnectivityService);
-            // Needs an active network, because a null ActiveNetworkInfo has no TypeName.
+            // No active network gives null, which has no TypeName.
+            if (connectivityManager.ActiveNetworkInfo == null)
+            {
+                return "Keine Netzwerkverbindung vorhanden.";
+            }
             return "Aktiver Netzwerktyp: " + connectivityManager.ActiveNetworkInfo.TypeName + ".";
         }
 

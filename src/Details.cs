@@ -135,13 +135,16 @@ namespace talleto.Droid
 			btnBack.Click += delegate
 			{
 				// Back moves one step only when the current asset is not first; otherwise the same
-				// asset is simply redrawn.
-				for (int x = 0; x < mInventoryAssetsDB.Count; x++)
+				// asset is simply redrawn. Without a shown asset there is nothing to move from.
+				if (mAssetDB != null)
 				{
-					if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x >= 1)
+					for (int x = 0; x < mInventoryAssetsDB.Count; x++)
 					{
-						mAssetDB = mInventoryAssetsDB[x - 1];
-						break;
+						if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x >= 1)
+						{
+							mAssetDB = mInventoryAssetsDB[x - 1];
+							break;
+						}
 					}
 				}
 				RefreshDetailsForm(mAssetDB);
@@ -149,13 +152,16 @@ namespace talleto.Droid
 
 			btnFort.Click += delegate
 			{
-				for (int x = 0; x < mInventoryAssetsDB.Count; x++)
+				if (mAssetDB != null)
 				{
-					// The upper bound keeps forward from running past the last asset.
-					if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x < mInventoryAssetsDB.Count - 1)
+					for (int x = 0; x < mInventoryAssetsDB.Count; x++)
 					{
-						mAssetDB = mInventoryAssetsDB[x + 1];
-						break;
+						// The upper bound keeps forward from running past the last asset.
+						if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x < mInventoryAssetsDB.Count - 1)
+						{
+							mAssetDB = mInventoryAssetsDB[x + 1];
+							break;
+						}
 					}
 				}
 				RefreshDetailsForm(mAssetDB);
@@ -325,10 +331,15 @@ namespace talleto.Droid
 			spinner = (Spinner)sender;
 			mXNote = string.Format("{0}", spinner.GetItemAtPosition(e.Position));
 
-			// An empty entry keeps a stored own remark visible instead of clearing it, so
-			// refreshing does not wipe the text.
+			// An empty entry keeps the shown asset's stored status and note, and a stored own
+			// remark stays visible, so refreshing or saving does not wipe them.
 			if (mXNote == "")
 			{
+				if (mAssetDB != null)
+				{
+					mScannerStatus = mAssetDB.SCANNER_STATUS;
+					mXNote = mAssetDB.XNOTE;
+				}
 				if (mAssetDB != null && mAssetDB.SCANNER_STATUS == "-")
 				{
 					txtSpecifics.Text = "EIGENE BEMERKUNG";
@@ -681,9 +692,8 @@ namespace talleto.Droid
 		{
 			if (pAssetDB != null)
 			{
-				// Each refresh adds the handler again, so after several refreshes one selection
-				// runs spinner_ItemSelected several times; the handler only sets fields, so
-				// repeats give the same result.
+				// Removed first, so each refresh leaves exactly one handler.
+				spinner.ItemSelected -= new EventHandler<AdapterView.ItemSelectedEventArgs>(spinner_ItemSelected);
 				spinner.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs>(spinner_ItemSelected);
 				ArrayAdapter adapter = ArrayAdapter.CreateFromResource(this, Resource.Array.xnote_array, Android.Resource.Layout.SimpleSpinnerItem);
 				adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);

@@ -169,8 +169,8 @@ namespace talleto.Droid
 
             mAdapter = new EquipmentAdapter(this, Resource.Layout.ListViewItemZubehoer, mListAssetDB);
             mListView.Adapter = mAdapter;
-            // This subscribes again on every refresh, so after n refreshes a tap runs the handler
-            // n times; the handler only assigns fields, so repeated runs give the same result.
+            // Unsubscribed first, so each refresh leaves exactly one handler.
+            mListView.ItemClick -= mListView_ItemClick;
             mListView.ItemClick += mListView_ItemClick;
         }
         private void mListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)

@@ -338,6 +338,7 @@ namespace talleto.Droid
 
             mAdapter = new InventoryAdapter(this, Resource.Layout.InventoryTable, mInventorysDB);
             mListView.Adapter = mAdapter;
+            mListView.ItemClick -= mListView_ItemClick;
             mListView.ItemClick += mListView_ItemClick;
         }
         /// <summary>

@@ -327,7 +327,7 @@ namespace talleto.Droid
                     if (asset_location != null && IsNumeric(asset_location)) { talletoDB.SetXvalueParameterDB("ASSET_LOCATION", asset_location); }
                     if (min_asset_length != null && IsNumeric(min_asset_length))
                     {
-                        if (Convert.ToInt32(min_asset_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_ASSET_LENGTH", min_asset_length); }
+                        if (Convert.ToDouble(min_asset_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_ASSET_LENGTH", min_asset_length); }
                     }
                     if (subnumber_fix_value != null) { talletoDB.SetXvalueParameterDB("SUBNUMBER_FIX_VALUE", subnumber_fix_value); }
                     if (subnumber_offset != null && IsNumeric(subnumber_offset)) { talletoDB.SetXvalueParameterDB("SUBNUMBER_OFFSET", subnumber_offset); }
@@ -335,7 +335,7 @@ namespace talleto.Droid
                     if (subnumber_location != null && IsNumeric(subnumber_location)) { talletoDB.SetXvalueParameterDB("SUBNUMBER_LOCATION", subnumber_location); }
                     if (min_subnumber_length != null && IsNumeric(min_subnumber_length))
                     {
-                        if (Convert.ToInt32(min_subnumber_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_SUBNUMBER_LENGTH", min_subnumber_length); }
+                        if (Convert.ToDouble(min_subnumber_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_SUBNUMBER_LENGTH", min_subnumber_length); }
                     }
                     if (equipment_fix_value != null) { talletoDB.SetXvalueParameterDB("EQUIPMENT_FIX_VALUE", equipment_fix_value); }
                     if (equipment_offset != null && IsNumeric(equipment_offset)) { talletoDB.SetXvalueParameterDB("EQUIPMENT_OFFSET", equipment_offset); }
@@ -343,7 +343,7 @@ namespace talleto.Droid
                     if (equipment_location != null && IsNumeric(equipment_location)) { talletoDB.SetXvalueParameterDB("EQUIPMENT_LOCATION", equipment_location); }
                     if (min_equipment_length != null && IsNumeric(min_equipment_length))
                     {
-                        if (Convert.ToInt32(min_equipment_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_EQUIPMENT_LENGTH", min_equipment_length); }
+                        if (Convert.ToDouble(min_equipment_length) >= 1) { talletoDB.SetXvalueParameterDB("MIN_EQUIPMENT_LENGTH", min_equipment_length); }
                     }
                     if (!String.IsNullOrEmpty(dateformat)) {talletoDB.SetXvalueParameterDB("DATEFORMAT", dateformat); }
                     //TIMESYNCH

@@ -149,6 +149,8 @@ namespace talleto.Tests
             Assert.Equal(1, db.SaveItem(run));
             Assert.Equal("b", db.GetItems<InventoryDB>().Single().inventoryName);
             Assert.Equal(0, db.SaveItem(new InventoryDB { A_ID = 99 }));
+            db.SaveItem(new Settings("s", "p", "v"));
+            Assert.Equal("v", db.GetItems<Settings>().Single().xvalue);
         }
 
         [Fact]

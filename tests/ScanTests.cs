@@ -163,6 +163,9 @@ namespace talleto.Tests
 
             Assert.Contains("txtDescript EditText \"Schreibtisch\"", Scan("#AIS;1000;124;0"));
             Assert.Contains("txtSpecifics TextView \"EIGENE BEMERKUNG\"", Run("back", "item listview 1", "click btnCount"));
+            // A status chosen but not saved stays behind: the next asset keeps its own status and remark.
+            Run("select spinner 3", "click btnBack", "click btnSave", "click btnFort", "click btnSave");
+            Assert.Equal(new[] { "E", "ENTSORGT", "-", "Bein wackelt" }, new[] { Stored(1).SCANNER_STATUS, Stored(1).XNOTE, Stored(2).SCANNER_STATUS, Stored(2).XNOTE });
 
             Db.SetXvalueParameterDB("SHOWPRINTBUTTON", "true");
             Assert.Contains("btnPrint Button \"Drucken\"" + Environment.NewLine, Run("back", "click btnCount"));

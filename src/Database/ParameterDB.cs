@@ -5,7 +5,7 @@ namespace talleto.Droid.Database
     /// </summary>
     public class ParameterDB : Settings
     {
-        public ParameterDB() : base(string.Empty, string.Empty, string.Empty)
+        public ParameterDB()
         {
         }
 

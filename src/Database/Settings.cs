@@ -8,9 +8,12 @@ namespace talleto.Droid.Database {
         public string xparameter { get; set; } = string.Empty;
         public string xvalue { get; set; } = string.Empty;
         /// <summary>
-        /// Has no parameterless constructor, which SQLite-net needs to build objects when reading
-        /// rows.
+        /// SQLite-net builds objects through this constructor when reading rows.
         /// </summary>
+        public Settings()
+        {
+        }
+
         public Settings(string _station, string _xparameter, string _xvalue)
         {
             this.station = _station;

@@ -113,13 +113,21 @@ namespace talleto.Droid.Database
         public void SaveItems<T>(IEnumerable<T> items) where T : IBusinessEntity
         {
             // Inserts and updates share one transaction, so the batch is much faster. If a save
-            // throws, Commit is never reached and the transaction stays open on this connection.
+            // throws, the transaction is rolled back and the exception passes on.
             Connection.BeginTransaction();
-            foreach (T item in items)
+            try
             {
-                this.SaveItem(item);
+                foreach (T item in items)
+                {
+                    this.SaveItem(item);
+                }
+                Connection.Commit();
             }
-            Connection.Commit();
+            catch
+            {
+                Connection.Rollback();
+                throw;
+            }
         }
 
         /// <summary>
