@@ -135,16 +135,13 @@ namespace talleto.Droid
 			btnBack.Click += delegate
 			{
 				// Back moves one step only when the current asset is not first; otherwise the same
-				// asset is simply redrawn. Without a shown asset there is nothing to move from.
-				if (mAssetDB != null)
+				// asset is simply redrawn, as it is when no asset is shown.
+				for (int x = 0; x < mInventoryAssetsDB.Count; x++)
 				{
-					for (int x = 0; x < mInventoryAssetsDB.Count; x++)
+					if (mAssetDB != null && mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x >= 1)
 					{
-						if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x >= 1)
-						{
-							mAssetDB = mInventoryAssetsDB[x - 1];
-							break;
-						}
+						mAssetDB = mInventoryAssetsDB[x - 1];
+						break;
 					}
 				}
 				RefreshDetailsForm(mAssetDB);
@@ -152,16 +149,13 @@ namespace talleto.Droid
 
 			btnFort.Click += delegate
 			{
-				if (mAssetDB != null)
+				for (int x = 0; x < mInventoryAssetsDB.Count; x++)
 				{
-					for (int x = 0; x < mInventoryAssetsDB.Count; x++)
+					// The upper bound keeps forward from running past the last asset.
+					if (mAssetDB != null && mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x < mInventoryAssetsDB.Count - 1)
 					{
-						// The upper bound keeps forward from running past the last asset.
-						if (mInventoryAssetsDB[x].A_ID == mAssetDB.A_ID && x < mInventoryAssetsDB.Count - 1)
-						{
-							mAssetDB = mInventoryAssetsDB[x + 1];
-							break;
-						}
+						mAssetDB = mInventoryAssetsDB[x + 1];
+						break;
 					}
 				}
 				RefreshDetailsForm(mAssetDB);
