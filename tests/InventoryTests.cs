@@ -5,7 +5,7 @@ using Xunit;
 
 namespace talleto.Tests
 {
-    /// <summary>Login, first start, runs, options, log and the way to the assets (issue 2).</summary>
+    /// <summary>Login, first start, runs, options, log and the way to the assets.</summary>
     public class InventoryTests : AppTest
     {
         [Fact]

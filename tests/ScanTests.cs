@@ -8,7 +8,7 @@ using ZXing.Mobile;
 
 namespace talleto.Tests
 {
-    /// <summary>Scanning and the asset screens: Assets, Details, Equipment, Search (issue 4).</summary>
+    /// <summary>Scanning and the asset screens: Assets, Details, Equipment, Search.</summary>
     public class ScanTests : AppTest
     {
         static string Today => DateTime.Now.ToString("dd.MM.yyyy");

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace talleto.Tests
 {
-    /// <summary>Download, parameters, upload and printing against the server replacement (issue 3).</summary>
+    /// <summary>Download, parameters, upload and printing against the server replacement.</summary>
     public class ServerTests : AppTest
     {
         static string Today => DateTime.Now.ToString("dd.MM.yyyy");
