@@ -600,7 +600,7 @@ namespace talleto.Droid
 
 					// The id is taken before any branch, so every path below saves its record
 					// under this id, which the lookup at the end of the method then finds.
-					mAssetID = database.SetNegativAssetId();
+					mAssetID = database.GetNextNegativeAssetId();
 					mCountAssetDBEquipment = mAssetDBs.Where(i => i.COMPANYCODE == companyCode && i.ASSET == assetNumber && i.SUBNUMBER == subNumber && i.DESCRIPT == equipmentNumber && i.TYPE == "EQUIPMENT").Count();
 					mCountAssetDBAsset = mAssetDBs.Where(i => i.COMPANYCODE == companyCode && i.ASSET == assetNumber && i.SUBNUMBER == subNumber && i.TYPE == "ASSET").Count();
 					

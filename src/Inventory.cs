@@ -83,9 +83,9 @@ namespace talleto.Droid
             // Neuer Inventurlauf
             btnLaunchNew.Click += delegate
             {
-                // The id is reserved before the dialog opens, so pressing "Nein" still calls
-                // SetNegativInventoryId.
-                int mInventoryID = database.SetNegativInventoryId();
+                // The id is computed before the dialog opens, so pressing "Nein" still calls
+                // GetNextNegativeInventoryId.
+                int mInventoryID = database.GetNextNegativeInventoryId();
                 // The run name is the current day as yyyy-MM-dd, so two runs created on the same
                 // day share a name.
                 string mInventoryName = System.DateTime.Now.ToString("yyyy-MM-dd");

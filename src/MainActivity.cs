@@ -34,7 +34,7 @@ namespace talleto.Droid
 
             database = new TALLETODatabase();
             int version = 32;//aktuelle Versions-Nr.
-            database.AtFirstStartGreateTables(version);
+            database.AtFirstStartCreateTables(version);
 
             txtScanner = FindViewById<TextView>(Resource.Id.txtScanner);
             txtPassword = FindViewById<TextView>(Resource.Id.txtPassword);

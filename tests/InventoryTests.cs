@@ -50,7 +50,7 @@ namespace talleto.Tests
         {
             var db = Db;
             db.SaveItem(new ParameterDB("testscanner", "PASSWORD", "alt"));
-            db.AtFirstStartGreateTables(32);
+            db.AtFirstStartCreateTables(32);
             Assert.Equal(new[] { "PASSWORD", "SHOWPRINTBUTTON", "BARCODE_FORMAT" }, db.GetItems<ParameterDB>().Select(p => p.xparameter));
             Assert.Empty(db.GetItems<AssetConfigDB>());
         }
@@ -157,14 +157,14 @@ namespace talleto.Tests
         public void Database_NegativeIdsCountDownFromTheLowest()
         {
             var db = Db;
-            Assert.Equal(-1, db.SetNegativInventoryId());
-            Assert.Equal(-1, db.SetNegativAssetId());
+            Assert.Equal(-1, db.GetNextNegativeInventoryId());
+            Assert.Equal(-1, db.GetNextNegativeAssetId());
             db.SaveItem(new InventoryDB { invetoryID = -2 });
             db.SaveItem(new InventoryDB { invetoryID = 5 });
             db.SaveItem(new AssetDB { ID = -1 });
             db.SaveItem(new AssetDB { ID = -3 });
-            Assert.Equal(-3, db.SetNegativInventoryId());
-            Assert.Equal(-4, db.SetNegativAssetId());
+            Assert.Equal(-3, db.GetNextNegativeInventoryId());
+            Assert.Equal(-4, db.GetNextNegativeAssetId());
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace talleto.Droid.Database
         }
         /// <summary>
         /// Separate from the local key A_ID. Negative values mark assets created offline, as handed
-        /// out by SetNegativAssetId.
+        /// out by GetNextNegativeAssetId.
         /// </summary>
         public int ID
         {

@@ -16,7 +16,7 @@ namespace talleto.Droid.Database
         }
         /// <summary>
         /// Inventory number, distinct from A_ID. Values below zero are local inventories numbered
-        /// by SetNegativInventoryId.
+        /// by GetNextNegativeInventoryId.
         /// </summary>
         public int invetoryID
         {

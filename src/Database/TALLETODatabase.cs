@@ -208,7 +208,7 @@ namespace talleto.Droid.Database
         /// Create all Database tables if not existed at first start
         /// </summary>
         /// <see cref="ParameterDB"/>.
-        public void AtFirstStartGreateTables(int pParameterNumber)
+        public void AtFirstStartCreateTables(int pParameterNumber)
         {
             var listOfParameter = this.GetItems<ParameterDB>()
                 .Select(i => i);
@@ -253,7 +253,7 @@ namespace talleto.Droid.Database
         /// <summary>
         /// Gets next negativ asset id
         /// </summary>
-        public int SetNegativAssetId()
+        public int GetNextNegativeAssetId()
         {
             // Offline ids count down from -1. The most negative ID in use, minus one, gives the
             // next one: with -1 and -3 stored it returns -4. It returns -1 when none are negative.
@@ -271,7 +271,7 @@ namespace talleto.Droid.Database
         /// <summary>
         /// Gets next negativ inventory id
         /// </summary>
-        public int SetNegativInventoryId()
+        public int GetNextNegativeInventoryId()
         {
             // Same scheme for inventories, based on invetoryID: with -2 stored it returns -3.
             var newInventory = this.GetItems<InventoryDB>().Where(i => i.invetoryID < 0)
@@ -365,7 +365,7 @@ namespace talleto.Droid.Database
             cPDB = new ParameterDB("testscanner", "LOCATION", "false");
             this.SaveItem(cPDB);
 
-            // These last two must match the pair added in AtFirstStartGreateTables for tables
+            // These last two must match the pair added in AtFirstStartCreateTables for tables
             // seeded before they existed.
             cPDB = new ParameterDB("testscanner", "SHOWPRINTBUTTON", "false");
             this.SaveItem(cPDB);
