@@ -75,7 +75,7 @@ namespace talleto.Droid
             mInventoryName = database.GetInventoryDB(Convert.ToInt32(mInventoryID)).inventoryName;
             // Logging is on only when the DOLOG parameter is exactly "true". Any other value,
             // including a different case, turns it off.
-            doLog = database.GetXvalueParameterDB("DOLOG") == "true" ? true : false;
+            doLog = database.GetXvalueParameterDB("DOLOG") == "true";
             RefreshAssetsTable();
 
             btnScan.Click += async delegate
@@ -99,8 +99,8 @@ namespace talleto.Droid
                     {
                         // An empty string from CheckScan means the scan is accepted. Any other
                         // text is the message shown to the user.
-                        string dummy = Main.CheckScan(result.ToString());
-                        if (dummy == "")
+                        string checkMessage = Main.CheckScan(result.ToString());
+                        if (checkMessage == "")
                         {
                             Intent details = new Intent(this, typeof(Details));
                             details.PutExtra("InventoryID", mInventoryID);
@@ -112,7 +112,7 @@ namespace talleto.Droid
                         }
                         else
                         {
-                            Toast.MakeText(this, dummy, ToastLength.Short).Show();
+                            Toast.MakeText(this, checkMessage, ToastLength.Short).Show();
                         }
                     }
                     else
@@ -140,16 +140,16 @@ namespace talleto.Droid
                         {
                             Toast.MakeText(this, "Abgleich mit Fehler. Log geschrieben.", ToastLength.Short).Show();
 
-                            if (doLog == true)
+                            if (doLog)
                             {
                                 database.SaveItem<LogDB>(new LogDB { logstring = "Abgleich mit Fehler. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: " + mInventoryName + "." });
                             }
                         }
-                        else if (isUploadWithoutUpdate == true)
+                        else if (isUploadWithoutUpdate)
                         {
                             Toast.MakeText(this, "Abgleich ohne Update. Log geschrieben.", ToastLength.Short).Show();
 
-                            if (doLog == true)
+                            if (doLog)
                             {
                                 database.SaveItem<LogDB>(new LogDB { logstring = "Abgleich ohne Update. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: " + mInventoryName + "." });
                             }
@@ -158,12 +158,12 @@ namespace talleto.Droid
                         {
                             Toast.MakeText(this, "Abgleich erfolgreich. Log geschrieben.", ToastLength.Short).Show();
 
-                            if (doLog == true)
+                            if (doLog)
                             {
                                 // Chooses singular or plural, so 1 gives "1 Anlage." and 3 gives
                                 // "3 Anlagen.".
-                                string dummy = uploadedItems == 1 ? " Anlage." : " Anlagen.";
-                                database.SaveItem<LogDB>(new LogDB { logstring = "Abgleich erfolgreich. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: " + mInventoryName + ". " + uploadedItems + dummy });
+                                string entryString = uploadedItems == 1 ? " Anlage." : " Anlagen.";
+                                database.SaveItem<LogDB>(new LogDB { logstring = "Abgleich erfolgreich. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: " + mInventoryName + ". " + uploadedItems + entryString });
                             }
                         }
                     }
@@ -171,7 +171,7 @@ namespace talleto.Droid
                     {
                         Toast.MakeText(this, "Abgleich fehlgeschlagen. Log geschrieben.", ToastLength.Short).Show();
 
-                        if (doLog == true)
+                        if (doLog)
                         {
                             database.SaveItem<LogDB>(new LogDB { logstring = "Fehler beim Abgleich. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: " + mInventoryName + "." });
                         }
@@ -209,7 +209,7 @@ namespace talleto.Droid
             btnSearch.Click += (object sender, EventArgs e) =>
             {
                 Intent search = new Intent(this, typeof(Search));
-                search.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                search.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID"));
                 // Search returns a chosen InventoryID through OnActivityResult.
                 StartActivityForResult(search, (int)ActivityResult.Searchrun);
             };
@@ -311,8 +311,7 @@ namespace talleto.Droid
                     // Same filter as the button check: "U" and "N" records are skipped.
                     if (mInventoryAssetsDB[i].SCANNER_STATUS != "U" && mInventoryAssetsDB[i].SCANNER_STATUS != "N")
                     {
-                        Hashtable ht = new Hashtable();
-                        ht = Main.AssetDBToHashtable(mInventoryAssetsDB[i]);
+                        Hashtable ht = Main.AssetDBToHashtable(mInventoryAssetsDB[i]);
 
                         List<string> assets = new List<string>();
 
@@ -329,8 +328,7 @@ namespace talleto.Droid
                             StringWriter writer = new StringWriter();
                             serializer.Serialize(writer, item);
 
-                            string datas = writer.ToString();
-                            assets.Add(datas);
+                            assets.Add(writer.ToString());
                         }
 
                         string[] values = new string[assets.Count()];
@@ -370,13 +368,13 @@ namespace talleto.Droid
                         }
                         else if (result == "-1")
                         {
-                            if (doLog == true)
+                            if (doLog)
                             {
-                                string dummy = mInventoryAssetsDB[i].TYPE == "ASSET" ? "Anlage: " : "Equipment: ";
+                                string typeLabel = mInventoryAssetsDB[i].TYPE == "ASSET" ? "Anlage: " : "Equipment: ";
                                 database.SaveItem<LogDB>(new LogDB
                                 {
                                     logstring = "Fehler beim Abgleich. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: "
-                                + mInventoryName + ". " + dummy + mInventoryAssetsDB[i].DESCRIPT + " "
+                                + mInventoryName + ". " + typeLabel + mInventoryAssetsDB[i].DESCRIPT + " "
                                 + mInventoryAssetsDB[i].ASSET + " " + mInventoryAssetsDB[i].SUBNUMBER + "."
                                 });
                             }
@@ -385,13 +383,13 @@ namespace talleto.Droid
                         }
                         else if (result == "0")
                         {
-                            if (doLog == true)
+                            if (doLog)
                             {
-                                string dummy = mInventoryAssetsDB[i].TYPE == "ASSET" ? "Anlage: " : "Equipment: ";
+                                string typeLabel = mInventoryAssetsDB[i].TYPE == "ASSET" ? "Anlage: " : "Equipment: ";
                                 database.SaveItem<LogDB>(new LogDB
                                 {
                                     logstring = "Kein Update beim Abgleich. " + "Der Inventurlauf mit Nummer: " + mInventoryID + " und Namen: "
-                                + mInventoryName + ". " + dummy + mInventoryAssetsDB[i].DESCRIPT + " "
+                                + mInventoryName + ". " + typeLabel + mInventoryAssetsDB[i].DESCRIPT + " "
                                 + mInventoryAssetsDB[i].ASSET + " " + mInventoryAssetsDB[i].SUBNUMBER + "."
                                 });
                             }
