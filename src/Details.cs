@@ -165,7 +165,7 @@ namespace talleto.Droid
 			{
 				if (mAssetDB != null)
 				{
-					string pPrintResult = "0";
+					string printResult = "0";
 
 					WebReference.DataService service = new WebReference.DataService();
 					service.Url = database.GetXvalueParameterDB("SERVICE_URL");
@@ -175,9 +175,9 @@ namespace talleto.Droid
 						{
 							try
 							{
-								// Failures are swallowed on purpose; pPrintResult stays "0" and
+								// Failures are swallowed on purpose; printResult stays "0" and
 								// the asset is flagged for printing below.
-								pPrintResult = service.PrintbyAsset(mAssetDB.COMPANYCODE, mAssetDB.ASSET, mAssetDB.SUBNUMBER, mAssetDB.SCANNER_NAME);
+								printResult = service.PrintbyAsset(mAssetDB.COMPANYCODE, mAssetDB.ASSET, mAssetDB.SUBNUMBER, mAssetDB.SCANNER_NAME);
 							}
 							catch
 							{
@@ -196,7 +196,7 @@ namespace talleto.Droid
 					// Any result other than "1", including no network, unreachable server or an
 					// exception, marks the asset "D" with a print note so the request is kept for
 					// later.
-					if (pPrintResult == "1")
+					if (printResult == "1")
 					{
 						mAssetDB.XNOTE = "";
 						mAssetDB.SCANNER_STATUS = "N";
@@ -237,15 +237,15 @@ namespace talleto.Droid
 					if (regex.IsMatch(result.ToString()))
 					{
 						//Make sure we are nog scanning the same code twice.
-						string pMessage = Main.CheckScan(result.ToString());
+						string checkMessage = Main.CheckScan(result.ToString());
 
-						if (pMessage == "")
+						if (checkMessage == "")
 						{
 							SetAssetDetails(result.ToString());
 						}
 						else
 						{
-							Toast.MakeText(this, pMessage, ToastLength.Long).Show();
+							Toast.MakeText(this, checkMessage, ToastLength.Long).Show();
 						}
 					}
 					else
@@ -553,7 +553,7 @@ namespace talleto.Droid
 				{
 					// Without an equipment number the scan is matched against ASSET rows; with
 					// one, the equipment number is compared with DESCRIPT on EQUIPMENT rows.
-					if (equipmentNumber.ToString() == "")
+					if (equipmentNumber == "")
 					{
 						foreach (AssetDB item in mInventoryAssetsDB)
 						{
@@ -610,26 +610,21 @@ namespace talleto.Droid
 						{
 							if (item.COMPANYCODE == companyCode && item.ASSET == assetNumber && item.SUBNUMBER == subNumber && item.DESCRIPT == equipmentNumber && item.TYPE == "EQUIPMENT")
 							{
-								AssetDB AssetDBSelected = new AssetDB();
-								AssetDBSelected = item;
 								// The matched row itself is changed and saved under the new id,
-								// not a separate copy; the fresh AssetDB created just above is
-								// discarded.
-								SetAndSaveAssetDB(AssetDBSelected, mAssetID);
+								// not a separate copy.
+								SetAndSaveAssetDB(item, mAssetID);
 								break;
 							}
 						}
 					}
-					else if (mAssetDBs.Count > 0 && mCountAssetDBAsset > 0 && equipmentNumber.ToString() == "")
+					else if (mAssetDBs.Count > 0 && mCountAssetDBAsset > 0 && equipmentNumber == "")
 					{
 						// Among matching asset rows, one with a non-empty description is preferred
 						// as the copy source.
 						AssetDB mAssetDBScanCode = mAssetDBs.Where(i => i.COMPANYCODE == companyCode && i.ASSET == assetNumber && i.SUBNUMBER == subNumber && i.TYPE == "ASSET" && i.DESCRIPT.Length > 0).FirstOrDefault();
 						if (mAssetDBScanCode != null)
 						{
-							AssetDB AssetDBSelected = new AssetDB();
-							AssetDBSelected = mAssetDBScanCode;
-							SetAndSaveAssetDB(AssetDBSelected, mAssetID);
+							SetAndSaveAssetDB(mAssetDBScanCode, mAssetID);
 						}
 						else
 						{
@@ -637,9 +632,7 @@ namespace talleto.Droid
 							{
 								if (item.COMPANYCODE == companyCode && item.ASSET == assetNumber && item.SUBNUMBER == subNumber && item.TYPE == "ASSET")
 								{
-									AssetDB AssetDBSelected = new AssetDB();
-									AssetDBSelected = item;
-									SetAndSaveAssetDB(AssetDBSelected, mAssetID);
+									SetAndSaveAssetDB(item, mAssetID);
 									break;
 								}
 							}
@@ -651,7 +644,7 @@ namespace talleto.Droid
 					{
 						// A record created from nothing gets TYPE ASSET or EQUIPMENT by the same
 						// rule as the lookup, so a repeated scan finds it in this inventory.
-						string newType = equipmentNumber.ToString() == "" ? "ASSET" : "EQUIPMENT";
+						string newType = equipmentNumber == "" ? "ASSET" : "EQUIPMENT";
 
 						database.SaveItem(new AssetDB
 						{
@@ -687,8 +680,8 @@ namespace talleto.Droid
 			if (pAssetDB != null)
 			{
 				// Removed first, so each refresh leaves exactly one handler.
-				spinner.ItemSelected -= new EventHandler<AdapterView.ItemSelectedEventArgs>(spinner_ItemSelected);
-				spinner.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs>(spinner_ItemSelected);
+				spinner.ItemSelected -= spinner_ItemSelected;
+				spinner.ItemSelected += spinner_ItemSelected;
 				ArrayAdapter adapter = ArrayAdapter.CreateFromResource(this, Resource.Array.xnote_array, Android.Resource.Layout.SimpleSpinnerItem);
 				adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 				// Setting the adapter makes Android fire ItemSelected for the first entry, which
