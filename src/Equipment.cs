@@ -58,12 +58,12 @@ namespace talleto.Droid
 
             mInventoryID = Intent.GetStringExtra("InventoryID") ?? "";
 
-            string temp = Intent.GetStringExtra("mChooseAssetAID") ?? "";
-            if (temp != "")
+            string chooseAssetAID = Intent.GetStringExtra("mChooseAssetAID") ?? "";
+            if (chooseAssetAID != "")
             {
                 // With no mChooseAssetAID extra, mAssetAID stays 0 and the list is built from
                 // whatever record has A_ID 0, or from empty ASSET and SUBNUMBER.
-                mAssetAID = Convert.ToInt32(temp);
+                mAssetAID = Convert.ToInt32(chooseAssetAID);
             }
 
             RefreshAssetsTable(mInventoryID, mAssetAID);
@@ -97,7 +97,7 @@ namespace talleto.Droid
                         if (check == "")
                         {
                             var intent = new Intent(this, typeof(Details));
-                            intent.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                            intent.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID"));
                             intent.PutExtra("FromEquipmentForm", "Equipment");
                             // An empty mChooseAssetAID together with mScanString tells Details to
                             // open the record by scan rather than by selection.
@@ -120,7 +120,7 @@ namespace talleto.Droid
             buttonDetails.Click += delegate
             {
                 var intent = new Intent(this, typeof(Details));
-                intent.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID").ToString());
+                intent.PutExtra("InventoryID", Intent.GetStringExtra("InventoryID"));
                 intent.PutExtra("FromEquipmentForm", "Equipment");
                 intent.PutExtra("mScanString", "");
                 // 0 means no row has been tapped yet, since item clicks are the only place
