@@ -85,7 +85,7 @@ namespace talleto.Droid
                         huc.SetRequestProperty("Connection", "close");
                         huc.ConnectTimeout = pTimeoutInMilliseconds;
                         huc.Connect();
-                        isConnected = (huc.ResponseCode == HttpStatus.Ok ? true : false);
+                        isConnected = huc.ResponseCode == HttpStatus.Ok;
                         isConnected = true;
                     }).Wait();
 

@@ -110,7 +110,7 @@ namespace talleto.Droid
                         var mLogEventDB = new LogDB
                         {
                             logstring = "Erstellt: Der Inventurlauf mit Nummer: " + mInventoryID.ToString() +
-                            " und Namen: " + mInventoryName.ToString() + "."
+                            " und Namen: " + mInventoryName + "."
                         };
                         database.SaveItem(mLogEventDB);
                     }
@@ -326,7 +326,7 @@ namespace talleto.Droid
                 inv.entryCount = database.GetItems<AssetDB>().Where
                     (i => i.INVENTORY_ID == inv.invetoryID.ToString() && i.SCANNER_STATUS != "U").Count();
 
-                inv.entryCountSpecified = inv.entryCount == 0 ? true : false;
+                inv.entryCountSpecified = inv.entryCount == 0;
 
                 database.SaveItem(inv);
             }
@@ -604,7 +604,7 @@ namespace talleto.Droid
         /// </summary>
         private void DeleteLogsAfterDays(int pDeleteTime)
         {
-            var logList = database.GetItems<LogDB>().Select(i => i);
+            var logList = database.GetItems<LogDB>();
 
             foreach (var itm in logList)
             {
@@ -623,10 +623,8 @@ namespace talleto.Droid
         /// </summary>
         private void WriteReadOnlyFieldsTable(List<string> pReadOnlyFields)
         {
-            foreach (var item in pReadOnlyFields)
+            foreach (var readOnlyField in pReadOnlyFields)
             {
-                string readOnlyField = item;
-
                 foreach (var itm in database.GetItems<AssetConfigDB>().Where(i => i.field == readOnlyField))
                 {
                     if (itm.field != null)
@@ -642,10 +640,8 @@ namespace talleto.Droid
         /// </summary>
         private void WriteDisplayedFieldsTable(List<string> pDisplayedFields)
         {
-            foreach (var item in pDisplayedFields)
+            foreach (var displayedField in pDisplayedFields)
             {
-                string displayedField = item;
-
                 foreach (var itm in database.GetItems<AssetConfigDB>().Where(i => i.field == displayedField))
                 {
                     if (itm.field != null)

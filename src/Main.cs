@@ -280,7 +280,7 @@ namespace talleto.Droid
                     //neue Löschungstage vorhanden?
                     if (deletedays != null)
                     {
-                        if (IsNumeric(deletedays.ToString()))
+                        if (IsNumeric(deletedays))
                         {
                             talletoDB.SetXvalueParameterDB("DELETEDAYS", deletedays);
                         }
