@@ -186,7 +186,7 @@ namespace talleto.Droid.Database
         {
             // Returns null when no parameter has this name; the first match wins if the name is
             // stored twice.
-            return (this.GetItems<ParameterDB>().Where(i => i.xparameter == pXParameterName).FirstOrDefault())?.xvalue;
+            return this.GetItems<ParameterDB>().Where(i => i.xparameter == pXParameterName).FirstOrDefault()?.xvalue;
         }
         /// <summary>
         /// Set the value of a parameter in parmaeterDB 
@@ -195,13 +195,13 @@ namespace talleto.Droid.Database
         /// <param name="pXvalue"></param>
         public void SetXvalueParameterDB(string pXParameter, string pXvalue)
         {
-            var ParameterDB = this.GetItems<ParameterDB>()
+            var parameter = this.GetItems<ParameterDB>()
                 .Where(i => i.xparameter == pXParameter).FirstOrDefault();
             // Unknown parameter names are ignored silently, so this never creates a new parameter.
-            if (ParameterDB != null)
+            if (parameter != null)
             {
-                ParameterDB.xvalue = pXvalue;
-                this.SaveItem(ParameterDB);
+                parameter.xvalue = pXvalue;
+                this.SaveItem(parameter);
             }
         }
         /// <summary>
@@ -210,8 +210,7 @@ namespace talleto.Droid.Database
         /// <see cref="ParameterDB"/>.
         public void AtFirstStartCreateTables(int pParameterNumber)
         {
-            var listOfParameter = this.GetItems<ParameterDB>()
-                .Select(i => i);
+            var listOfParameter = this.GetItems<ParameterDB>();
             // An empty parameter table is taken to mean first start, and it seeds both the
             // parameters and the column layout.
             if (!listOfParameter.Any()) // no parameterDB exist
@@ -248,7 +247,7 @@ namespace talleto.Droid.Database
             // The id is compared as a string because AssetDB stores INVENTORY_ID as text. Rows
             // come back in local insert order.
             return this.GetItems<AssetDB>().OrderBy(i => i.A_ID)
-                .Where(i => i.INVENTORY_ID == (pInventoryID).ToString()).ToList();
+                .Where(i => i.INVENTORY_ID == pInventoryID).ToList();
         }
         /// <summary>
         /// Gets next negativ asset id
