@@ -402,29 +402,29 @@ namespace talleto.Droid
                     {
                         // feste Stelle der Felder wird aus Stellenanzahl und Position berechnet
                         // an der Stelle Position FELDNAME kann das Feld gefunden und der Anfang ermittelt werden
-                        int pos_company_code = Convert.ToInt32(talletoDB.GetXvalueParameterDB("COMPANY_CODE_LENGTH"));
-                        int pos_company_code_start = Convert.ToInt32(talletoDB.GetXvalueParameterDB("COMPANY_CODE_OFFSET"));
+                        int company_code_length = Convert.ToInt32(talletoDB.GetXvalueParameterDB("COMPANY_CODE_LENGTH"));
+                        int company_code_offset = Convert.ToInt32(talletoDB.GetXvalueParameterDB("COMPANY_CODE_OFFSET"));
 
-                        int pos_asset = Convert.ToInt32(talletoDB.GetXvalueParameterDB("ASSET_LENGTH"));
-                        int pos_asset_start = Convert.ToInt32(talletoDB.GetXvalueParameterDB("ASSET_OFFSET"));
+                        int asset_length = Convert.ToInt32(talletoDB.GetXvalueParameterDB("ASSET_LENGTH"));
+                        int asset_offset = Convert.ToInt32(talletoDB.GetXvalueParameterDB("ASSET_OFFSET"));
 
-                        int pos_subnumber = Convert.ToInt32(talletoDB.GetXvalueParameterDB("SUBNUMBER_LENGTH"));
-                        int pos_subnumber_start = Convert.ToInt32(talletoDB.GetXvalueParameterDB("SUBNUMBER_OFFSET"));
+                        int subnumber_length = Convert.ToInt32(talletoDB.GetXvalueParameterDB("SUBNUMBER_LENGTH"));
+                        int subnumber_offset = Convert.ToInt32(talletoDB.GetXvalueParameterDB("SUBNUMBER_OFFSET"));
 
-                        int pos_equipment = Convert.ToInt32(talletoDB.GetXvalueParameterDB("EQUIPMENT_LENGTH"));
-                        int pos_equipment_start = Convert.ToInt32(talletoDB.GetXvalueParameterDB("EQUIPMENT_OFFSET"));
+                        int equipment_length = Convert.ToInt32(talletoDB.GetXvalueParameterDB("EQUIPMENT_LENGTH"));
+                        int equipment_offset = Convert.ToInt32(talletoDB.GetXvalueParameterDB("EQUIPMENT_OFFSET"));
 
-                        int pos_scan_start = System.Math.Max(System.Math.Max(pos_company_code_start, pos_asset_start), System.Math.Max(pos_subnumber_start, pos_equipment_start));
-                        int pos_scan = System.Math.Max(System.Math.Max(pos_company_code, pos_asset), System.Math.Max(pos_subnumber, pos_equipment));
-                        int scan_length = pos_scan_start + pos_scan;
+                        int max_offset = System.Math.Max(System.Math.Max(company_code_offset, asset_offset), System.Math.Max(subnumber_offset, equipment_offset));
+                        int max_length = System.Math.Max(System.Math.Max(company_code_length, asset_length), System.Math.Max(subnumber_length, equipment_length));
+                        int scan_length = max_offset + max_length;
 
                         pScanText = pScanText.PadRight(scan_length, ' '); // auffüllen, falls Barcode zu kurz ist
 
-                        string buchungsKreis = pScanText.Substring(pos_company_code_start, pos_company_code);
+                        string buchungsKreis = pScanText.Substring(company_code_offset, company_code_length);
 
-                        asset = pScanText.Substring(pos_asset_start, pos_asset);
-                        subnumber = pScanText.Substring(pos_subnumber_start, pos_subnumber);
-                        equipment = pScanText.Substring(pos_equipment_start, pos_equipment);
+                        asset = pScanText.Substring(asset_offset, asset_length);
+                        subnumber = pScanText.Substring(subnumber_offset, subnumber_length);
+                        equipment = pScanText.Substring(equipment_offset, equipment_length);
                     }
                     catch (Exception ex)
                     {
