@@ -333,11 +333,11 @@ namespace talleto.Droid
 				{
 					mScannerStatus = mAssetDB.SCANNER_STATUS;
 					mXNote = mAssetDB.XNOTE;
-				}
-				if (mAssetDB != null && mAssetDB.SCANNER_STATUS == "-")
-				{
-					txtSpecifics.Text = "EIGENE BEMERKUNG";
-					txtCustomXNote.Text = mAssetDB.XNOTE;
+					if (mAssetDB.SCANNER_STATUS == "-")
+					{
+						txtSpecifics.Text = "EIGENE BEMERKUNG";
+						txtCustomXNote.Text = mAssetDB.XNOTE;
+					}
 				}
 			}
 			else
